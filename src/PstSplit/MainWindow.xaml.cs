@@ -106,7 +106,7 @@ public partial class MainWindow : Window
         {
             ModuleIndex = CToolDetails.ModuleId,
             ModelName = CToolDetails.ModuleName,
-            pricingType = PricingType.Perpertual
+            pricingType = PricingType.Perpetual
         };
 
         var lstSubsReq = new List<SubscriptionRequestModel>();

@@ -414,7 +414,7 @@ namespace PstSplit.ViewModels
         /// Uses 1024 steps with up to two decimals, e.g. 1536 bytes gives "1.5 KB" and 5,242,880
         /// gives "5 MB"; anything at or above 1024 GB is shown in TB.
         /// </summary>
-        string FormatFileSize(long bytes)
+        internal static string FormatFileSize(long bytes)
         {
             if (bytes < 1024)
                 return $"{bytes} Bytes";

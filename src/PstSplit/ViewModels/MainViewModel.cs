@@ -3,7 +3,6 @@ using Microsoft.Win32;
 using PDF_Split_and_Merge.Models;
 using PstSplit.Core;
 using PstSplit.loggers;
-using PstSplit.Resources;
 using PstSplit.Views;
 using System;
 using System.Collections.Generic;
