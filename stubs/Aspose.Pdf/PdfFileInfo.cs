@@ -1,7 +1,7 @@
 // Replacement for Aspose.Pdf.Facades.PdfFileInfo, with only the member the program calls.
 namespace Aspose.Pdf.Facades
 {
-    public class PdfFileInfo
+    public class PdfFileInfo : IDisposable
     {
         public PdfFileInfo(string path)
         {
@@ -19,5 +19,12 @@ namespace Aspose.Pdf.Facades
         /// True when the file needs a password to open.
         /// </summary>
         public bool IsEncrypted { get; }
+
+        /// <summary>
+        /// Nothing to release: the constructor closes the file before it returns.
+        /// </summary>
+        public void Dispose()
+        {
+        }
     }
 }

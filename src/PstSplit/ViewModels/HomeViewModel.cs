@@ -229,10 +229,10 @@ namespace PstSplit.ViewModels
                     if (dialog.ShowDialog() == true)
                     {
 
-                        // Searches subfolders too; an unreadable subfolder throws here and ends
-                        // the whole folder add through the outer catch.
+                        // Searches subfolders too; an unreadable subfolder is skipped, and hidden
+                        // files are kept as before.
                         var files = Directory.GetFiles(dialog.FolderName, "*.pdf",
-                            SearchOption.AllDirectories);
+                            new EnumerationOptions { RecurseSubdirectories = true, IgnoreInaccessible = true, AttributesToSkip = 0 });
                         foreach (var fileName in files)
                         {
                             try
@@ -380,6 +380,9 @@ namespace PstSplit.ViewModels
                 {
                     PdfFiles.Remove(item);
                 }
+                // A removed selection is cleared, so the next file added becomes the selection.
+                if (items.Contains(SelectedPdf))
+                    SelectedPdf = null;
                 RefreshIsAllSelected();
 
             }
@@ -398,6 +401,7 @@ namespace PstSplit.ViewModels
                 if (dr == MessageBoxResult.Yes)
                 {
                     PdfFiles.Clear();
+                    SelectedPdf = null;
                     // Clearing raises no per-item events, so the select-all box is reset directly;
                     // with an empty list it touches no files.
                     IsAllSelected = false;
@@ -484,7 +488,10 @@ namespace PstSplit.ViewModels
         void LoadPreview()
         {
             if (SelectedPdf == null)
+            {
+                PreviewFile = "";
                 return;
+            }
 
             PreviewFile = SelectedPdf.Path;
         }

@@ -431,10 +431,10 @@ namespace PstSplit.ViewModels
 
             if (Split)
             {
-                // Only empty or whitespace input is rejected here; text that does not parse as a
-                // number still passes and becomes 0 later.
+                // The page number and the sizes must be whole numbers above 0; page lists and
+                // ranges are checked against each file's pages when it is split.
                 if (IsSplitByPage &&
-                    string.IsNullOrWhiteSpace(PageNumber))
+                    (!int.TryParse(PageNumber, out int pageNumber) || pageNumber < 1))
                 {
                     MessageBox.Show(
                         "Please enter page number.",
@@ -486,7 +486,7 @@ namespace PstSplit.ViewModels
                 }
 
                 if (IsSplitBySize &&
-                    string.IsNullOrWhiteSpace(SplitSize))
+                    (!long.TryParse(SplitSize, out long splitSize) || splitSize < 1))
                 {
                     MessageBox.Show(
                         "Please enter split size.",
@@ -506,7 +506,7 @@ namespace PstSplit.ViewModels
                 // Merge checks run independently of the split checks; with Split and Merge both
                 // true both sets apply.
                 if (IsMergeBySize &&
-                    string.IsNullOrWhiteSpace(MergeSplitSize))
+                    (!long.TryParse(MergeSplitSize, out long mergeSplitSize) || mergeSplitSize < 1))
                 {
                     MessageBox.Show(
                         "Please enter split size.",
@@ -662,8 +662,7 @@ namespace PstSplit.ViewModels
             {
                 options.SplitType = SplitType.Page;
 
-                // A failed parse leaves page at 0, so non-numeric text reaches SplitOptions as
-                // page 0.
+                // ValidateInputs has rejected anything but a page number when splitting by page.
                 int.TryParse(PageNumber, out int page);
 
                 options.PageNumber = page;
@@ -690,7 +689,7 @@ namespace PstSplit.ViewModels
             {
                 options.SplitType = SplitType.Size;
 
-                // Parsed as a whole count of megabytes; decimal or non-numeric text gives 0.
+                // Parsed as a whole count of megabytes; ValidateInputs has rejected anything else.
                 long.TryParse(SplitSize, out long mb);
 
                 options.SizeMB = mb;

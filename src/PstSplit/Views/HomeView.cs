@@ -28,9 +28,10 @@ namespace PstSplit.Views
         private readonly HashSet<int> _renderedSheets = new();
 
         /// <summary>
-        /// ApplyZoomToBrowser multiplies this by _previewScale to get the browser width.
+        /// ApplyZoomToBrowser multiplies this by _previewScale to get the browser width. It fits the
+        /// preview column of the window at its starting size; the page images scale down to it.
         /// </summary>
-        private const double BasePreviewWidth = 60.0;
+        private const double BasePreviewWidth = 660.0;
 
         private double _previewScale = 1.0;
 
@@ -140,8 +141,10 @@ namespace PstSplit.Views
             var token = _previewCts.Token;
 
             // Release the previous lazy-render Document/temp dir
-            // BEFORE rebuilding the browser, not after.
+            // BEFORE rebuilding the browser, not after, and only once no batch renders from it.
+            await _lazyPageLock.WaitAsync();
             DisposeLazyDocState();
+            _lazyPageLock.Release();
 
             // Hard-recreate the WebBrowser. Handlers stay applied.
             RecreatePreviewBrowser();
@@ -293,7 +296,7 @@ namespace PstSplit.Views
                         percent.ToString() + "%";
                 }
 
-                // The width is BasePreviewWidth × scale; for example, 60 × 1.5 = 90
+                // The width is BasePreviewWidth × scale; for example, 660 × 1.5 = 990
                 // device-independent units.
                 PreviewBrowser.Width =
                     BasePreviewWidth * _previewScale;
@@ -314,7 +317,8 @@ namespace PstSplit.Views
                 // Do detection on the UI thread- it's quick, and keeps
                 // PdfFileInfo's static state from being shared across threads.
                 ShowLoader(); // Loader popup is a WPF function, must be done on UI thread
-                var pdfInfo = new Aspose.Pdf.Facades.PdfFileInfo(path);
+                using var pdfInfo = new Aspose.Pdf.Facades.PdfFileInfo(path);
+                Aspose.Pdf.Document? openedDoc = null;
                 string password = string.Empty;
                 // For encrypted files, each wrong password shows a warning and asks again. A blank
                 // or whitespace entry, or Cancel, ends the load without opening anything.
@@ -336,10 +340,9 @@ namespace PstSplit.Views
                                 await Task.Run(() =>
                                 {
                                     token.ThrowIfCancellationRequested();
-                                    // The document is opened on a worker thread, and the field is
-                                    // assigned there. Later UI-thread code reads it only after
-                                    // this await.
-                                    _activePdfDoc = new Aspose.Pdf.Document(path, password);
+                                    // The document is opened on a worker thread; the field is
+                                    // assigned on the UI thread after this await.
+                                    openedDoc = new Aspose.Pdf.Document(path, password);
                                 }, token);
                                 break; // password accepted, doc is open
                             }
@@ -359,14 +362,18 @@ namespace PstSplit.Views
                     await Task.Run(() =>
                     {
                         token.ThrowIfCancellationRequested();
-                        _activePdfDoc = new Aspose.Pdf.Document(path);
+                        openedDoc = new Aspose.Pdf.Document(path);
                     }, token);
                 }
 
-                // A selection change during the open leaves the document assigned, but no preview
-                // is built for it.
+                // A selection change during the open disposes the document it opened, so it never
+                // takes the place of the current selection's document.
                 if (token.IsCancellationRequested)
+                {
+                    openedDoc?.Dispose();
                     return;
+                }
+                _activePdfDoc = openedDoc;
 
                 // Shared path from here on: works for both the
                 // unencrypted case above and the now-successfully-decrypted case.
