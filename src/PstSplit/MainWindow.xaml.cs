@@ -13,10 +13,10 @@ public partial class MainWindow : Window
     public MainWindow()
     {
         InitializeComponent();
-        Title = CToolDetails.ToolTile;
+        Title = CToolDetails.ToolTitle;
 
         // Title is set twice with the same value; the second call has no effect.
-        Title = CToolDetails.ToolTile;
+        Title = CToolDetails.ToolTitle;
 
         // Runs after InitializeComponent, because it changes the button visibility.
         RefreshLicenseStatus();
@@ -114,7 +114,7 @@ public partial class MainWindow : Window
         // Builds a request for a perpetual licence for this single module, for activation offline.
         var reqtext = licenseController.GenerateCustomLicenceRequest(lstSubsReq);
         // The request text is only shown in the dialog; this method writes no file.
-        MessageBox.Show("Send this file to support@pdftools.example. \n" + reqtext, CToolDetails.ToolTile, MessageBoxButton.OK, MessageBoxImage.Information);
+        MessageBox.Show("Send this file to support@pdftools.example. \n" + reqtext, CToolDetails.ToolTitle, MessageBoxButton.OK, MessageBoxImage.Information);
     }
 
     #endregion
@@ -171,7 +171,7 @@ public partial class MainWindow : Window
         {
             MessageBoxResult result1;
             // Runs on every close attempt, whatever started it.
-            result1 = MessageBox.Show("Are you sure you want to exit from the Application?", CToolDetails.ToolTile, MessageBoxButton.YesNo, MessageBoxImage.Information);
+            result1 = MessageBox.Show("Are you sure you want to exit from the Application?", CToolDetails.ToolTitle, MessageBoxButton.YesNo, MessageBoxImage.Information);
 
 
             if (result1 == MessageBoxResult.No)

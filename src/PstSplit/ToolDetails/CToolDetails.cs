@@ -1,11 +1,11 @@
 namespace PstSplit.ToolDetails
 {
     /// <summary>
-    /// Static product strings; ToolTile is the caption for every message box in the view model.
+    /// Static product strings; ToolTitle is the caption for every message box in the view model.
     /// </summary>
     public class CToolDetails
     {
-        public static string ToolTile { get; } = "Solrevo PDF Split and Merge";
+        public static string ToolTitle { get; } = "Solrevo PDF Split and Merge";
         public static int ToolId = 41;
         public static string ToolName = "Solrevo PDF Split and Merge";
         public static int ModuleId = 45;

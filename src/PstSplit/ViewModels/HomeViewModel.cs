@@ -150,7 +150,7 @@ namespace PstSplit.ViewModels
                                 {
                                     MessageBox.Show(
                                         "This PDF file is already added:\n" + Path.GetFileName(fileName),
-                                        CToolDetails.ToolTile,
+                                        CToolDetails.ToolTitle,
                                         MessageBoxButton.OK,
                                         MessageBoxImage.Information);
 
@@ -170,7 +170,7 @@ namespace PstSplit.ViewModels
                                 {
                                     MessageBox.Show(
                                         "This PDF file is corrupted or open in another platform:\n" + Path.GetFileName(fileName),
-                                        CToolDetails.ToolTile,
+                                        CToolDetails.ToolTitle,
                                         MessageBoxButton.OK,
                                         MessageBoxImage.Warning);
 
@@ -214,7 +214,7 @@ namespace PstSplit.ViewModels
                     CLogger.GetObject().WriteLog(ie.Message);
                     MessageBox.Show(
                         "Unable to read PDF file. It may be corrupted or already open.",
-                        CToolDetails.ToolTile,
+                        CToolDetails.ToolTitle,
                         MessageBoxButton.OK,
                         MessageBoxImage.Information);
 
@@ -244,7 +244,7 @@ namespace PstSplit.ViewModels
                                 {
                                     MessageBox.Show(
                                         "This PDF file is corrupted or open in another platform:\n" + Path.GetFileName(fileName),
-                                        CToolDetails.ToolTile,
+                                        CToolDetails.ToolTitle,
                                         MessageBoxButton.OK,
                                         MessageBoxImage.Warning);
 
@@ -286,7 +286,7 @@ namespace PstSplit.ViewModels
                     CLogger.GetObject().WriteLog(ie.Message);
                     MessageBox.Show(
                         "Unable to read PDF files from folder.",
-                        CToolDetails.ToolTile,
+                        CToolDetails.ToolTitle,
                         MessageBoxButton.OK,
                         MessageBoxImage.Information);
 
@@ -321,7 +321,7 @@ namespace PstSplit.ViewModels
                     {
                         MessageBox.Show(
                             "Please select at least one PDF.",
-                            CToolDetails.ToolTile,
+                            CToolDetails.ToolTitle,
                             MessageBoxButton.OK,
                             MessageBoxImage.Information);
                         return;
@@ -332,7 +332,7 @@ namespace PstSplit.ViewModels
                     {
                         MessageBox.Show(
                             "Merge requires at least two PDF files.",
-                            CToolDetails.ToolTile,
+                            CToolDetails.ToolTitle,
                             MessageBoxButton.OK,
                             MessageBoxImage.Information);
 
@@ -397,7 +397,7 @@ namespace PstSplit.ViewModels
         {
             try
             {
-                MessageBoxResult dr = MessageBox.Show("Do you want to remove all PDF files?", CToolDetails.ToolTile, MessageBoxButton.YesNo, MessageBoxImage.Question);
+                MessageBoxResult dr = MessageBox.Show("Do you want to remove all PDF files?", CToolDetails.ToolTitle, MessageBoxButton.YesNo, MessageBoxImage.Question);
                 if (dr == MessageBoxResult.Yes)
                 {
                     PdfFiles.Clear();
@@ -462,7 +462,7 @@ namespace PstSplit.ViewModels
                 {
                     string inputPassword = Microsoft.VisualBasic.Interaction.InputBox(
                         $"'{Path.GetFileName(filePath)}' is password protected.\n\nEnter PDF password:",
-                        CToolDetails.ToolTile,
+                        CToolDetails.ToolTitle,
                         "");
 
                     if (string.IsNullOrWhiteSpace(inputPassword))
@@ -478,7 +478,7 @@ namespace PstSplit.ViewModels
                     {
                         MessageBox.Show(
                             "Incorrect password.",
-                            CToolDetails.ToolTile,
+                            CToolDetails.ToolTitle,
                             MessageBoxButton.OK,
                             MessageBoxImage.Warning);
                     }

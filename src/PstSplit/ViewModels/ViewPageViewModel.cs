@@ -334,7 +334,7 @@ namespace PstSplit.ViewModels
 
                     MessageBox.Show(
                         ex.Message,
-                        CToolDetails.ToolTile,
+                        CToolDetails.ToolTitle,
                         MessageBoxButton.OK,
                         MessageBoxImage.Error
                     );
@@ -368,7 +368,7 @@ namespace PstSplit.ViewModels
                             {
                                 MessageBox.Show(
                                     "Invalid destination folder.",
-                                    CToolDetails.ToolTile,
+                                    CToolDetails.ToolTitle,
                                     MessageBoxButton.OK,
                                     MessageBoxImage.Information
                                 );
@@ -395,7 +395,7 @@ namespace PstSplit.ViewModels
                         {
                             MessageBox.Show(
                                 "Please select a valid PDF.",
-                                CToolDetails.ToolTile,
+                                CToolDetails.ToolTitle,
                                 MessageBoxButton.OK,
                                 MessageBoxImage.Information
                             );
@@ -415,7 +415,7 @@ namespace PstSplit.ViewModels
 
                     MessageBox.Show(
                         ex.Message,
-                        CToolDetails.ToolTile,
+                        CToolDetails.ToolTitle,
                         MessageBoxButton.OK,
                         MessageBoxImage.Error
                     );
@@ -438,7 +438,7 @@ namespace PstSplit.ViewModels
                 {
                     MessageBox.Show(
                         "Please enter page number.",
-                        CToolDetails.ToolTile,
+                        CToolDetails.ToolTitle,
                         MessageBoxButton.OK,
                         MessageBoxImage.Information
                     );
@@ -451,7 +451,7 @@ namespace PstSplit.ViewModels
                 {
                     MessageBox.Show(
                         "Please enter page numbers.",
-                        CToolDetails.ToolTile,
+                        CToolDetails.ToolTitle,
                         MessageBoxButton.OK,
                         MessageBoxImage.Information
                     );
@@ -464,7 +464,7 @@ namespace PstSplit.ViewModels
                 {
                     MessageBox.Show(
                         "Please enter page range.",
-                        CToolDetails.ToolTile,
+                        CToolDetails.ToolTitle,
                         MessageBoxButton.OK,
                         MessageBoxImage.Information
                     );
@@ -477,7 +477,7 @@ namespace PstSplit.ViewModels
                 {
                     MessageBox.Show(
                         "Please enter page ranges.",
-                        CToolDetails.ToolTile,
+                        CToolDetails.ToolTitle,
                         MessageBoxButton.OK,
                         MessageBoxImage.Information
                     );
@@ -490,7 +490,7 @@ namespace PstSplit.ViewModels
                 {
                     MessageBox.Show(
                         "Please enter split size.",
-                        CToolDetails.ToolTile,
+                        CToolDetails.ToolTitle,
                         MessageBoxButton.OK,
                         MessageBoxImage.Information
                     );
@@ -510,7 +510,7 @@ namespace PstSplit.ViewModels
                 {
                     MessageBox.Show(
                         "Please enter split size.",
-                        CToolDetails.ToolTile,
+                        CToolDetails.ToolTitle,
                         MessageBoxButton.OK,
                         MessageBoxImage.Information
                     );
@@ -523,7 +523,7 @@ namespace PstSplit.ViewModels
                 {
                     MessageBox.Show(
                         "Please enter merge page range.",
-                        CToolDetails.ToolTile,
+                        CToolDetails.ToolTitle,
                         MessageBoxButton.OK,
                         MessageBoxImage.Information
                     );
@@ -545,7 +545,7 @@ namespace PstSplit.ViewModels
                 {
                     MessageBox.Show(
                         "Please select a destination folder.",
-                        CToolDetails.ToolTile,
+                        CToolDetails.ToolTitle,
                         MessageBoxButton.OK,
                         MessageBoxImage.Information
                     );
@@ -557,7 +557,7 @@ namespace PstSplit.ViewModels
                 {
                     MessageBox.Show(
                         "Destination folder does not exist.",
-                        CToolDetails.ToolTile,
+                        CToolDetails.ToolTitle,
                         MessageBoxButton.OK,
                         MessageBoxImage.Information
                     );
@@ -572,7 +572,7 @@ namespace PstSplit.ViewModels
             {
                 MessageBox.Show(
                     "Please browse and select an existing PDF.",
-                    CToolDetails.ToolTile,
+                    CToolDetails.ToolTitle,
                     MessageBoxButton.OK,
                     MessageBoxImage.Information
                 );
@@ -584,7 +584,7 @@ namespace PstSplit.ViewModels
             {
                 MessageBox.Show(
                     "Selected PDF does not exist.",
-                    CToolDetails.ToolTile,
+                    CToolDetails.ToolTitle,
                     MessageBoxButton.OK,
                     MessageBoxImage.Information
                 );
@@ -597,7 +597,7 @@ namespace PstSplit.ViewModels
             {
                 MessageBox.Show(
                     "Please select a valid PDF file.",
-                    CToolDetails.ToolTile,
+                    CToolDetails.ToolTitle,
                     MessageBoxButton.OK,
                     MessageBoxImage.Information
                 );

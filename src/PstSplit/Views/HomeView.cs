@@ -1,4 +1,5 @@
 using PDF_Split_and_Merge.Models;
+using PstSplit.ToolDetails;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -214,7 +215,7 @@ namespace PstSplit.Views
             {
                 MessageBox.Show(
                     "Preview failed: " + ex.Message,
-                    "Solrevo PDF Split and Merge",
+                    CToolDetails.ToolTitle,
                     MessageBoxButton.OK,
                     MessageBoxImage.Error);
             }

@@ -10,7 +10,7 @@ namespace PstSplit.Views
         public aboutus()
         {
             InitializeComponent();
-            Title = PstSplit.ToolDetails.CToolDetails.ToolTile;
+            Title = PstSplit.ToolDetails.CToolDetails.ToolTitle;
             // The version text is fixed here and is not read from the assembly.
             ToolName.Text = PstSplit.ToolDetails.CToolDetails.ToolName + " v1.0.0.1";
             // The Uri constructor throws if HomeLink is not an absolute URI, and then the window

@@ -49,7 +49,7 @@ namespace PstSplit.Views
                     {
                         MessageBox.Show(
                             "Please enter a license key.",
-                            CToolDetails.ToolTile,
+                            CToolDetails.ToolTitle,
                             MessageBoxButton.OK,
                             MessageBoxImage.Warning);
                         return;
@@ -71,7 +71,7 @@ namespace PstSplit.Views
                     {
                         MessageBox.Show(
                             "Please select a valid license file.",
-                            CToolDetails.ToolTile,
+                            CToolDetails.ToolTitle,
                             MessageBoxButton.OK,
                             MessageBoxImage.Warning);
                         return;
@@ -88,7 +88,7 @@ namespace PstSplit.Views
                         string.IsNullOrWhiteSpace(err)
                         ? "License activation failed."
                         : err,
-                        CToolDetails.ToolTile,
+                        CToolDetails.ToolTitle,
                         MessageBoxButton.OK,
                         MessageBoxImage.Error);
 
@@ -97,7 +97,7 @@ namespace PstSplit.Views
 
                 MessageBox.Show(
                     "License activated successfully",
-                    CToolDetails.ToolTile,
+                    CToolDetails.ToolTitle,
                     MessageBoxButton.OK,
                     MessageBoxImage.Information);
 
@@ -120,7 +120,7 @@ namespace PstSplit.Views
             {
                 MessageBox.Show(
                     ex.Message,
-                    CToolDetails.ToolTile,
+                    CToolDetails.ToolTitle,
                     MessageBoxButton.OK,
                     MessageBoxImage.Error);
             }
@@ -161,7 +161,7 @@ namespace PstSplit.Views
                 subscriptionRequestModelList.Add(subscriptionRequestModelProd);
 
                 string filePath = cLicController.GenerateCustomLicenceRequest(subscriptionRequestModelList);
-                MessageBox.Show("Please share this file wihe our support team: " + filePath, CToolDetails.ToolTile, MessageBoxButton.OK, MessageBoxImage.Information);
+                MessageBox.Show("Please share this file wihe our support team: " + filePath, CToolDetails.ToolTitle, MessageBoxButton.OK, MessageBoxImage.Information);
 
             }
             catch (Exception ex)
