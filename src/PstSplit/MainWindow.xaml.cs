@@ -15,9 +15,6 @@ public partial class MainWindow : Window
         InitializeComponent();
         Title = CToolDetails.ToolTitle;
 
-        // Title is set twice with the same value; the second call has no effect.
-        Title = CToolDetails.ToolTitle;
-
         // Runs after InitializeComponent, because it changes the button visibility.
         RefreshLicenseStatus();
     }
@@ -169,12 +166,11 @@ public partial class MainWindow : Window
     {
         try
         {
-            MessageBoxResult result1;
             // Runs on every close attempt, whatever started it.
-            result1 = MessageBox.Show("Are you sure you want to exit from the Application?", CToolDetails.ToolTitle, MessageBoxButton.YesNo, MessageBoxImage.Information);
+            MessageBoxResult result = MessageBox.Show("Are you sure you want to exit from the Application?", CToolDetails.ToolTitle, MessageBoxButton.YesNo, MessageBoxImage.Information);
 
 
-            if (result1 == MessageBoxResult.No)
+            if (result == MessageBoxResult.No)
             {
                 // Cancelling the closing event keeps the window and the app open.
                 e.Cancel = true;

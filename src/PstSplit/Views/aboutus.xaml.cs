@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Navigation;
+using PstSplit.ToolDetails;
 
 namespace PstSplit.Views
 {
@@ -10,17 +11,17 @@ namespace PstSplit.Views
         public aboutus()
         {
             InitializeComponent();
-            Title = PstSplit.ToolDetails.CToolDetails.ToolTitle;
+            Title = CToolDetails.ToolTitle;
             // The version text is fixed here and is not read from the assembly.
-            ToolName.Text = PstSplit.ToolDetails.CToolDetails.ToolName + " v1.0.0.1";
+            ToolName.Text = CToolDetails.ToolName + " v1.0.0.1";
             // The Uri constructor throws if HomeLink is not an absolute URI, and then the window
             // fails to open.
-            var uri = new Uri(PstSplit.ToolDetails.CToolDetails.HomeLink.ToString());
+            var uri = new Uri(CToolDetails.HomeLink);
 
             websiteLink.NavigateUri = uri;
-            tbWebsiteLink.Text = PstSplit.ToolDetails.CToolDetails.HomeLink;
-            salesLink.Text = PstSplit.ToolDetails.CToolDetails.SalesLink;
-            supportLink.Text = PstSplit.ToolDetails.CToolDetails.SupportLink;
+            tbWebsiteLink.Text = CToolDetails.HomeLink;
+            salesLink.Text = CToolDetails.SalesLink;
+            supportLink.Text = CToolDetails.SupportLink;
         }
         private void Hyperlink_RequestNavigate(object sender, System.Windows.Navigation.RequestNavigateEventArgs e)
         {
