@@ -150,12 +150,12 @@ namespace PstSplit.Views
             // Hard-recreate the WebBrowser. Handlers stay applied.
             RecreatePreviewBrowser();
 
-            if (FilesListView.SelectedItem is not PdfFile vm)
+            if (FilesListView.SelectedItem is not PdfFile pdfFile)
             {
                 return;
             }
 
-            string? path = vm.Path;
+            string? path = pdfFile.Path;
 
             FileInfo fi = new(path);
 
@@ -415,7 +415,7 @@ namespace PstSplit.Views
             _tempFiles.Add(_lazyTempDir);
 
             string firstBatchHtml = await RenderNextPdfPageBatchAsync(
-       HomeView.PdfInitialBatchSize , token);
+       PdfInitialBatchSize, token);
 
             // An empty first batch means no page produced a PNG, so no shell is built.
             if (string.IsNullOrWhiteSpace(firstBatchHtml))
@@ -505,7 +505,7 @@ namespace PstSplit.Views
                 await Task.Run(() =>
                 {
                     var device = new PngDevice(
-                        new Resolution(HomeView.PdfPreviewDpi));
+                        new Resolution(PdfPreviewDpi));
 
                     for (int pageNo = startPage; pageNo <= endPage; pageNo++)
                     {
@@ -762,7 +762,7 @@ namespace PstSplit.Views
                 }
 
                 string batchHtml = _lazyDocKind == "pdf"
-                    ? await RenderNextPdfPageBatchAsync(HomeView.PdfNextBatchSize, token)
+                    ? await RenderNextPdfPageBatchAsync(PdfNextBatchSize, token)
                     : "";
 
                 // The render may finish after cancellation, so this check runs before anything

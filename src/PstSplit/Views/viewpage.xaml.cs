@@ -49,7 +49,7 @@ namespace PstSplit.Views
                 e.Handled = !e.Text.All(char.IsDigit);
             }
             catch (Exception ex)
-            { CLogger.GetObject().WriteLog(ex.ToString(), 42, nameof(TextBox_PreviewTextInput1)); e.Handled = true; }
+            { CLogger.GetObject().WriteLog(ex.ToString()); e.Handled = true; }
         }
 
         private void TextBox_Pasting(object sender, DataObjectPastingEventArgs e)
@@ -71,7 +71,7 @@ namespace PstSplit.Views
                 }
             }
             catch (Exception ex)
-            { CLogger.GetObject().WriteLog(ex.ToString(), 64, nameof(TextBox_Pasting)); e.CancelCommand(); }
+            { CLogger.GetObject().WriteLog(ex.ToString()); e.CancelCommand(); }
         }
     }
 }

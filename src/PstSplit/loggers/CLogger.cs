@@ -48,18 +48,15 @@ namespace PstSplit.loggers
             {
                 m_objMutex.WaitOne();
 
-                string dd = " : ";
                 var CurrentDatetime = DateTime.Now.ToString("dd MM yy HH:mm:ss");
-                string PstrText = "";
 
-                PstrText = string.Join(dd, CurrentDatetime, FunName, lineNumber.ToString(), text);
+                string PstrText = string.Join(" : ", CurrentDatetime, FunName, lineNumber.ToString(), text);
 
                 if (string.IsNullOrEmpty(CurrentFilePath))
                 {
-                    string nm = m_FileName;
                     // string.Join uses the file-name stem as separator, giving stem + timestamp +
                     // stem + ".txt".
-                    String filenameWithExt = string.Join(nm, DateTime.Now.ToString("yyyyMMdd_HHmmss"), ".txt");
+                    String filenameWithExt = string.Join(m_FileName, DateTime.Now.ToString("yyyyMMdd_HHmmss"), ".txt");
 
                     CurrentFilePath = GetLogFilePath(filenameWithExt);
                 }
@@ -76,8 +73,7 @@ namespace PstSplit.loggers
                 // goes to the new file.
                 if (fileInfo.Length > m_MaxFileSize)
                 {
-                    string nm = m_FileName;
-                    String filenameWithExt = string.Join(nm, DateTime.Now.ToString("yyyyMMdd_HHmmss"), ".txt");
+                    String filenameWithExt = string.Join(m_FileName, DateTime.Now.ToString("yyyyMMdd_HHmmss"), ".txt");
 
                     CurrentFilePath = GetLogFilePath(filenameWithExt);
                 }
