@@ -45,7 +45,7 @@ namespace PstSplit.Services
             List<OutputPage> pages = source.Pages.Select(p => new OutputPage(p, skipAttachment ? null : source)).ToList();
 
             if (options.SplitType == SplitType.Size)
-                return SaveInParts(pages, options.SizeMB * 1024 * 1024, basePath);
+                return SaveInParts(pages, options.SizeMB * UnitBytes("MB"), basePath);
 
             var parts = new List<(string Suffix, List<int> Numbers)>();
             switch (options.SplitType)
